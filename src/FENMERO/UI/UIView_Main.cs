@@ -61,9 +61,9 @@ namespace FENMERO.UI
         public override void ShowView()
         {
             scroller.gameObject.SetActive(true);
+            base.ShowView();
             StartCoroutine(WaitFadeOut());
             FadeIn.SetActive(false);
-            base.ShowView();
 
             foreach (RectTransform t in ScrollContent)
                 Destroy(t.gameObject);

@@ -40,6 +40,7 @@ namespace FENMERO.UI
 
         public void Rate()
         {
+            Application.OpenURL("https://play.google.com/store/apps/details?id=" + Application.identifier);
         }
     }
 }

@@ -40,6 +40,7 @@ namespace Unravel.Rope.Mono
                     Points = Profile,
                 },
             };
+            Gameplay.GameController.settings = RopeID.settings;
 
             Entity entity = EntityManager.CreateEntity(archetype);
             // ID 0 makes this the first point once points are sorted by ID, which is how
