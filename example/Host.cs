@@ -87,13 +87,14 @@ namespace Example
             if (button.click != null) Frames(1, button.click);
             else
             {
-                var level = LevelButtons().First(b => b.name == name);
-                Frames(1, () => level.OnPointerClick(new PointerEventData { position = new Vector2(level.transform.position.x, level.transform.position.y) }));
+                var level = LevelButtons().FirstOrDefault(b => b.name == name);
+                if (level == null) Console.WriteLine("nothing to tap: " + name);
+                else Frames(1, () => level.OnPointerClick(new PointerEventData { position = new Vector2(level.transform.position.x, level.transform.position.y) }));
             }
         }
 
         static LevelButton[] LevelButtons()
-            => Resources.FindObjectsOfTypeAll<LevelButton>().Where(b => b.gameObject.activeInHierarchy).ToArray();
+            => Resources.FindObjectsOfTypeAll<LevelButton>().Where(b => b.gameObject.scene.IsValid() && b.gameObject.activeInHierarchy).ToArray();
 
         /// <summary>A pointer held down from start, moved by delta over the frames, then let go, as
         /// the event system hands it to the drag handlers of the object under it.</summary>
