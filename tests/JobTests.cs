@@ -98,5 +98,218 @@ namespace Tests
             Assert.True(Active<UIView_Main>());
             Assert.False(Active<UIView_Settings>());
         }
+
+        [Fact]
+        public void PlayALevelOrbitRetryWinAndLeave()
+        {
+            NewPrefs(tutorialDone: true);
+            var host = new Host();
+            host.Do("tap Level_01");
+            host.Do("wait 1");
+            var game = View.Find<GameScreen>();
+            var first = game.CurrentLevel;
+            Assert.NotNull(first);
+            Assert.True(Host.Points().Length > 2);
+            var camera = Camera.main.transform;
+            var start = camera.position;
+            host.Do("drag 240 400 30 0 3");
+            Assert.True((start - camera.position).magnitude > 0.1f);
+            Assert.Equal(GameController.CamDistance, camera.position.magnitude, 3);
+
+            host.Do("tap retry");
+            host.Do("wait 1");
+            Assert.NotSame(first, game.CurrentLevel);
+            Assert.Equal(start, camera.position);
+
+            string win = Output(() => host.Do("drag 240 300 0 200 20"));
+            Assert.Empty(Host.Points());
+            win += Output(() => host.Do("wait 2"));
+            Assert.Equal(2, win.Split("Handheld.Vibrate").Length - 1);
+            Assert.True(Active<UIView_Tally>());
+            Assert.Equal(0, camera.forward.y, 3);
+            Assert.NotNull(game.CurrentLevel);
+
+            host.Do("tap menu");
+            host.Do("wait 1");
+            Assert.True(Active<UIView_Main>());
+            Assert.Contains("Level_01 complete", host.State());
+            Assert.Null(game.CurrentLevel);
+
+            host.Do("tap Level_02");
+            host.Do("wait 1");
+            Assert.True(Host.Points().Length > 2);
+            host.Do("key Escape");
+            Assert.True(Active<UIView_Main>());
+            Assert.False(Active<GameScreen>());
+            Assert.Null(game.CurrentLevel);
+            Assert.Empty(Host.Points());
+        }
+
+        [Fact]
+        public void TallyMarksCompleteMovesNextAndHidesItAtTheEnd()
+        {
+            NewPrefs(tutorialDone: true);
+            SaveData.SetLevelComplete("Level_02");
+            var host = new Host();
+            var tally = View.Find<UIView_Tally>();
+            host.Do("tap Level_01");
+            host.Do("wait 1");
+            Host.Frames(1, () => View.Show<UIView_Tally>());
+            Assert.True(SaveData.GetLevelComplete("Level_01"));
+            Assert.Equal("Level_03", SaveData.NextLevel());
+            Assert.True(tally.nextButton.gameObject.activeSelf);
+
+            host.Do("tap next");
+            host.Do("wait 1");
+            Assert.Equal("Level_03", GameScreen.LevelName);
+            Assert.True(Active<GameScreen>());
+            Assert.False(Active<UIView_Tally>());
+
+            Host.Frames(1, () => View.Show<UIView_Tally>());
+            Assert.Equal("Level_03", SaveData.NextLevel());
+            Assert.False(tally.nextButton.gameObject.activeSelf);
+            host.Do("tap menu");
+            host.Do("wait 1");
+            Assert.True(Active<UIView_Main>());
+            Assert.False(Active<UIView_Tally>());
+
+            // A next level that is not in the list starts the walk again at the first.
+            SaveData.SetLevelComplete("Level_03", false);
+            SaveData.SetNextLevel("Missing");
+            SaveData.SetLevelComplete("Missing");
+            Host.Frames(1, () => View.Show<UIView_Tally>());
+            Assert.Equal("Level_03", SaveData.NextLevel());
+        }
+
+        [Fact]
+        public void RopeSystemsBendRoundAColliderAndLetGo()
+        {
+            var host = new Host("rope");
+            var ball = GameObject.CreatePrimitive(PrimitiveType.Sphere);
+            ball.transform.position = new Vector3(1.5f, 1.3f, 0);
+            for (int x = 1; x <= 30; x++) host.Do($"move {x / 10f} 2 0");
+            var points = Host.Points();
+            Assert.True(points.Length > 2);
+            Assert.True(points[^1].TotalLength > 3.3f);
+            var mesh = GameController.settings.mesh;
+            Assert.Equal((2 + (points.Length - 2) * 3) * 8, mesh.vertices.Length);
+            Assert.Equal(mesh.vertices.Length / 8 - 1, mesh.triangles.Length / 48);
+
+            ball.SetActive(false);
+            host.Do("wait 0.2");
+            Assert.Equal(2, Host.Points().Length);
+            Assert.Equal(16, mesh.vertices.Length);
+
+            var settings = new RopeSettings { Width = 0.5f, mesh = new Mesh() };
+            var rings = new VertexCollection();
+            rings.SetParameters(settings, null);
+            rings.WeldProfile(new Unity.Mathematics.float3(1, 0, 0), new Unity.Mathematics.float3(0, 0, 1), Color.red);
+            rings.WeldProfile(new Unity.Mathematics.float3(1, 0, 2), new Unity.Mathematics.float3(0, 0, 1), Color.red);
+            rings.FinalizeAndSubmit();
+            Assert.Equal(10, settings.mesh.vertices.Length);
+            Assert.All(settings.mesh.vertices.Skip(5), v => Assert.Equal(2, v.z, 4));
+            Assert.Equal(30, settings.mesh.triangles.Length);
+            Assert.Equal(Enumerable.Range(0, 10), settings.mesh.triangles.Distinct().OrderBy(t => t));
+        }
+
+        [Fact]
+        public void DemoRopeBuildsItselfAndFollowsItsAnchor()
+        {
+            var host = new Host("rope");
+            host.Do("wait 0.1");
+            var points = Host.Points();
+            Assert.Equal(new Vector3(0, 2, 0), (Vector3)points[0].position);
+            Assert.Equal(new Vector3(0, 1, 0), (Vector3)points[1].position);
+            Assert.Equal(16, GameController.settings.mesh.vertices.Length);
+            Assert.Equal(48, GameController.settings.mesh.triangles.Length);
+            host.Do("move 1 2 0");
+            Assert.Equal(new Vector3(1, 2, 0), (Vector3)Host.Points()[0].position);
+        }
+
+        [Fact]
+        public void EditorSeedsARopeWrapsItAndExports()
+        {
+            var host = new Host("editor");
+            var gen = Resources.FindObjectsOfTypeAll<ECSRopeGen>().First(g => g.gameObject.scene.IsValid());
+            var level = Resources.Load<SerializedLevel>("Levels/Level_01");
+            level.RopePoints = new Point[0];
+            Host.Frames(1, () => gen.LoadLevel(level));
+            Assert.Equal(2, Host.Points().Length);
+            Assert.Equal(new Vector3(0, 10, 0), (Vector3)level.RopePoints[0].position);
+            Assert.Equal(1 + level.ID.settings.Width * 2, level.RopePoints[1].position.y, 3);
+
+            host.Do("key W 3");
+            Assert.True(Host.Points().Length > 2);
+            var rotation = Camera.main.transform.rotation;
+            string file = Path.GetTempFileName();
+            host.Do("export " + file);
+            Assert.Empty(Host.Points());
+            var saved = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(file));
+            Assert.True(((Newtonsoft.Json.Linq.JArray)saved["RopePoints"]).Count > 2);
+            Assert.Equal(rotation.x, (float)saved["CameraRotation"]["x"], 4);
+            Assert.NotEqual(0, rotation.x, 2);
+        }
+
+        [Fact]
+        public void AnalyticsStartsTheSdksAndLogsEachResume()
+        {
+            NewPrefs(tutorialDone: true);
+            string start = Output(() => new Host().Do("wait 0.1"));
+            Assert.Contains("FB.Init", start);
+            Assert.Contains("FB.ActivateApp", start);
+            Assert.Contains("GameAnalytics.Initialize", start);
+            Assert.Equal(60, Application.targetFrameRate);
+            var host = new Host();
+            Assert.DoesNotContain("FB.ActivateApp", Output(() => host.Do("pause")));
+            Assert.Contains("FB.ActivateApp", Output(() => host.Do("resume")));
+
+            Application.targetFrameRate = -1;
+            Application.platform = RuntimePlatform.Android;
+            try { new Host(); }
+            finally { Application.platform = RuntimePlatform.LinuxPlayer; }
+            Assert.Equal(-1, Application.targetFrameRate);
+        }
+
+        [Fact]
+        public void AnalyticsEventsReachTheWrapperWithTheirValues()
+        {
+            var fields = new Dictionary<string, object> { ["k"] = 1 };
+            string sent = Output(() =>
+            {
+                GA_Progression.NewEvent(GAProgressionStatus.Start, "w", fields);
+                GA_Progression.NewEvent(GAProgressionStatus.Fail, "w", "l", "p", null);
+                GA_Progression.NewEvent(GAProgressionStatus.Complete, "w", "l", 0, fields);
+                GA_Error.NewEvent(GAErrorSeverity.Warning, "oops", fields);
+                GA_Resource.NewEvent(GAResourceFlowType.Sink, "gold", 2.5f, "boost", "b1", null);
+            });
+            Assert.Equal(new[]
+            {
+                "GA progression Start w   {k=1}",
+                "GA progression Fail w l p {}",
+                "GA progression Complete w l  0 {k=1}",
+                "GA error Warning oops {k=1}",
+                "GA resource Sink gold 2.5 boost b1 {}",
+            }, sent.Split(System.Environment.NewLine, System.StringSplitOptions.RemoveEmptyEntries));
+        }
+
+        [Fact]
+        public void DebugDrawingJoinsAndMarksThePoints()
+        {
+            var points = new NativeArray<Point>(new[]
+            {
+                new Point { position = new Unity.Mathematics.float3(0, 0, 0) },
+                new Point { position = new Unity.Mathematics.float3(0, 1, 0) },
+                new Point { position = new Unity.Mathematics.float3(1, 1, 0) },
+            }, Allocator.Temp);
+            Debug.Lines.Clear();
+            Graphics.Drawn.Clear();
+            Debugging.DebugPointConnections(points);
+            Debugging.DebugPointCenters(points, new RopeSettings { Width = 0.25f });
+            Assert.Equal(new[] { (Vector3.zero, Vector3.up), (Vector3.up, new Vector3(1, 1, 0)) }, Debug.Lines.Select(l => (l.start, l.end)));
+            Assert.Equal(3, Graphics.Drawn.Count);
+            Assert.All(Graphics.Drawn, d => Assert.Same(Debugging.DebugMesh, d.mesh));
+            Assert.Equal(new Vector3(1, 1, 0), Graphics.Drawn[2].matrix.MultiplyPoint(Vector3.zero));
+            Assert.Equal(0.5f, Graphics.Drawn[0].matrix.MultiplyPoint(Vector3.right).x, 4);
+        }
     }
 }
