@@ -108,21 +108,17 @@ namespace Tests
             Assert.Contains("Error: Unable to find Asset!", Output(() => Host.Frames(30, () => View.Show<GameScreen>())));
             Assert.Null(game.CurrentLevel);
 
-            NewPrefs();
-            host = new Host();
-            game = View.Find<GameScreen>();
-            host.Do("wait 3");
-            Assert.True(game.MainTutorial.activeSelf);
-            host.Do("drag 240 400 1 0 2");
-            Assert.False(game.MainTutorial.activeSelf);
-
-            NewPrefs();
-            host = new Host();
-            game = View.Find<GameScreen>();
-            host.Do("drag 240 400 1 0 2");
-            Assert.True(game.MainTutorial.activeSelf);
-            host.Do("wait 2");
-            Assert.False(game.MainTutorial.activeSelf);
+            // The tutorial overlay closes only once its wait has run out and a drag was seen, in either order.
+            foreach (var (first, then) in new[] { ("wait 3", "drag 240 400 1 0 2"), ("drag 240 400 1 0 2", "wait 2") })
+            {
+                NewPrefs();
+                host = new Host();
+                var overlay = View.Find<GameScreen>().MainTutorial;
+                host.Do(first);
+                Assert.True(overlay.activeSelf);
+                host.Do(then);
+                Assert.False(overlay.activeSelf);
+            }
         }
 
         static EntityManager Rope(RopeSettings settings, params Point[] points)
