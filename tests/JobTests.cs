@@ -210,6 +210,14 @@ namespace Tests
             Assert.All(settings.mesh.vertices.Skip(5), v => Assert.Equal(2, v.z, 4));
             Assert.Equal(30, settings.mesh.triangles.Length);
             Assert.Equal(Enumerable.Range(0, 10), settings.mesh.triangles.Distinct().OrderBy(t => t));
+            // Normals turn with the ring: each points from the ring's centre out to its vertex.
+            for (int i = 0; i < 10; i++)
+                Assert.Equal(0, (settings.mesh.normals[i] - (settings.mesh.vertices[i] - new Vector3(1, 0, i < 5 ? 0 : 2)).normalized).magnitude, 4);
+            // A ring facing along the line through the origin, as on a hanging rope, is whole.
+            rings.Clear();
+            rings.WeldProfile(new Unity.Mathematics.float3(0, 2, 0), new Unity.Mathematics.float3(0, -1, 0), Color.red);
+            rings.FinalizeAndSubmit();
+            Assert.All(settings.mesh.vertices, v => Assert.Equal(2, v.y, 4));
         }
 
         [Fact]
@@ -231,12 +239,18 @@ namespace Tests
         {
             var host = new Host("editor");
             var gen = Resources.FindObjectsOfTypeAll<ECSRopeGen>().First(g => g.gameObject.scene.IsValid());
+            // A stored level keeps its end on the model, and a second load leaves one model and set of anchors.
             var level = Resources.Load<SerializedLevel>("Levels/Level_01");
+            var stored = level.RopePoints.Max(p => p.ID);
+            Host.Frames(1, () => gen.LoadLevel(level));
+            Assert.Equal(level.RopePoints.First(p => p.ID == stored).position, Host.Points()[^1].position);
             level.RopePoints = new Point[0];
             Host.Frames(1, () => gen.LoadLevel(level));
             Assert.Equal(2, Host.Points().Length);
             Assert.Equal(new Vector3(0, 10, 0), (Vector3)level.RopePoints[0].position);
             Assert.Equal(1 + level.ID.settings.Width * 2, level.RopePoints[1].position.y, 3);
+            foreach (var name in new[] { "Camera Anchor", "Model Anchor", "Rope Renderer", level.Model.name + "(Clone)" })
+                Assert.Single(Resources.FindObjectsOfTypeAll<Transform>(), t => t.name == name && t.gameObject.scene.IsValid());
 
             host.Do("key W 3");
             Assert.True(Host.Points().Length > 2);

@@ -155,15 +155,23 @@ namespace Tests
             Assert.Equal(40, settings.mesh.vertices.Length);
             Assert.Equal(210, settings.mesh.triangles.Length);
 
-            // A free end falls under gravity and is held at its length from its neighbour.
-            var anchor = new GameObject("anchor").transform;
-            var free = new RopeSettings { Width = 0.1f, BeginAnchor = anchor, gravity = new float3(0, -10, 0) };
-            Rope(free, At(0, 0, 0), new Point { position = new float3(1, 0, 0), ID = uint.MaxValue, TotalLength = 1 });
+            // Rings along the line through the origin, and at the origin itself, still get an up.
+            Rope(settings, At(0, 0, 0), At(1, 0, 1), At(2, 0, uint.MaxValue));
+            World.Active.GetOrCreateSystem<CalculateForwards>().Update();
+            World.Active.GetOrCreateSystem<RenderSystem>().Update();
+            Assert.All(settings.mesh.vertices, v => Assert.True(float.IsFinite(v.x + v.y + v.z)));
+
+            // A free end falls under gravity, with its own velocity, and is held at its segment's length from its neighbour.
+            var free = new RopeSettings { Width = 0.1f, gravity = new float3(0, -10, 0) };
+            Rope(free, At(0, 0, 0), At(2, 0, 1), At(3, 0, uint.MaxValue));
+            free.BeginAnchor = new GameObject("anchor").transform;
+            World.Active.GetOrCreateSystem<CalculateForwards>().Update();
             World.Active.GetOrCreateSystem<AnchorSystem>().Update();
-            var end = Host.Points()[1].position;
-            Assert.Equal(1, math.distance(end, new float3(0, 0, 0)), 4);
+            var end = Host.Points()[2].position;
+            Assert.Equal(1, math.distance(end, new float3(2, 0, 0)), 4);
             Assert.True(end.y < 0);
-            Assert.Equal(end.y / Time.deltaTime, free.BeginVelocity.y, 3);
+            Assert.Equal(end.y / Time.deltaTime, free.EndVelocity.y, 3);
+            Assert.Equal(0, free.BeginVelocity.y);
         }
     }
 }

@@ -35,9 +35,14 @@ namespace Unity.Mathematics
     {
         public Quaternion value;
 
-        /// <summary>Forward and up are taken as unit length and not collinear.</summary>
+        /// <summary>Forward is taken as unit length; as in Unity.Mathematics there is no way out for an up
+        /// along forward or undefined: the rotation is then NaN.</summary>
         public static quaternion LookRotation(float3 forward, float3 up)
-            => new quaternion { value = Quaternion.LookRotation(forward, up) };
+        {
+            float3 t = math.normalize(math.cross(up, forward)), u = math.cross(forward, t);
+            return new quaternion { value = Quaternion.From(N.Quaternion.CreateFromRotationMatrix(new N.Matrix4x4(
+                t.x, t.y, t.z, 0, u.x, u.y, u.z, 0, forward.x, forward.y, forward.z, 0, 0, 0, 0, 1))) };
+        }
     }
 
     public struct float4x4
@@ -57,6 +62,7 @@ namespace Unity.Mathematics
         public static float distance(float3 a, float3 b) => MathF.Sqrt(distancesq(a, b));
         public static float3 lerp(float3 a, float3 b, float t) => a + (b - a) * t;
         public static float sign(float x) => (x > 0 ? 1 : 0) - (x < 0 ? 1 : 0);
+        public static float abs(float x) => MathF.Abs(x);
 
         public static float4 mul(float4x4 m, float4 v)
         {

@@ -28,7 +28,10 @@ namespace FENMERO.UI
             {
                 var next = SaveData.LevelProgression.IndexOf(SaveData.NextLevel());
                 if (next == -1)
-                    next = 0;
+                {
+                    SaveData.SetNextLevel(SaveData.LevelProgression[0]);
+                    continue;
+                }
                 if (next != SaveData.LevelProgression.Count - 1)
                     SaveData.SetNextLevel(SaveData.LevelProgression[next + 1]);
                 else

@@ -1,11 +1,12 @@
 /*
- * Loads and exports rope levels. LoadLevel clears every entity, instantiates the model and seeds a
- * two-point rope when the level has none. It then wires anchors and a renderer to the level's
- * settings, places the camera and creates one Point entity per stored point. Update orbits the
- * camera's parent pivot with WASD. Export writes the camera rotation and the current Point
- * components back into CurrentLevel and then clears the world, so it depends on LoadLevel having
- * set CurrentLevel first.
+ * Loads and exports rope levels. LoadLevel clears every entity and the objects of the last load,
+ * instantiates the model and seeds a two-point rope when the level has none. It then wires anchors
+ * and a renderer to the level's settings, places the camera and creates one Point entity per
+ * stored point. Update orbits the camera's parent pivot with WASD. Export writes the camera
+ * rotation and the current Point components back into CurrentLevel and then clears the world, so
+ * it depends on LoadLevel having set CurrentLevel first.
  */
+using System.Collections.Generic;
 using UnityEngine;
 using Unravel.Rope.Data;
 using Unravel.Rope.Rendering;
@@ -44,6 +45,8 @@ namespace Unravel.LevelGeneration
         [System.NonSerialized, HideInInspector]
         public SerializedLevel CurrentLevel;
 
+        List<GameObject> LevelObjects = new List<GameObject>();
+
         public SerializedLevel Export()
         {
             CurrentLevel.CameraRotation = Camera.main.transform.rotation;
@@ -64,9 +67,12 @@ namespace Unravel.LevelGeneration
             // Clearing first stops entities left from a previous level from mixing with the new
             // rope.
             ClearWorld();
+            foreach (GameObject LevelObject in LevelObjects)
+                Destroy(LevelObject);
+            LevelObjects.Clear();
             CurrentLevel = Level;
 
-            Instantiate(Level.Model);
+            LevelObjects.Add(Instantiate(Level.Model));
 
             // Only when the level stores no points: a sphere of the rope's width is cast straight
             // down from (0, 10, 0). If it hits, the end point sits two widths out along the
@@ -102,16 +108,19 @@ namespace Unravel.LevelGeneration
             GameController.settings = Level.ID.settings;
 
             GameObject PullAnchor = new GameObject("Camera Anchor");
+            LevelObjects.Add(PullAnchor);
             Level.ID.settings.BeginAnchor = PullAnchor.transform;
             PullAnchor.transform.position = Level.RopePoints[0].position;
 
             GameObject ModelAnchor = new GameObject("Model Anchor");
+            LevelObjects.Add(ModelAnchor);
             Level.ID.settings.EndAnchor = ModelAnchor.transform;
-            // The begin anchor takes the first stored point and the model anchor takes the last
-            // one.
-            ModelAnchor.transform.position = Level.RopePoints[Level.RopePoints.Length-1].position;
+            // The begin anchor takes the first stored point and the model anchor the second, the
+            // end point: stored points are in creation order, so bends come after both ends.
+            ModelAnchor.transform.position = Level.RopePoints[1].position;
                         
             GameObject RopeRenderer = new GameObject("Rope Renderer");
+            LevelObjects.Add(RopeRenderer);
             RopeRenderer.AddComponent<MeshFilter>().sharedMesh = Level.ID.settings.mesh;
             RopeRenderer.AddComponent<MeshRenderer>().sharedMaterial = Level.ID.settings.Profile.material;
 

@@ -70,8 +70,8 @@ namespace Unravel.Rope.Rendering
         public void SetParameters(RopeSettings settings, float4[] Profile)
         {
             this.settings = settings;
-            // Profile is always taken from the static RP table.
-            this.Profile = RP;
+            // With no profile given, the static RP table is used.
+            this.Profile = Profile ?? RP;
         }
 
         public void FinalizeAndSubmit()
@@ -95,10 +95,10 @@ namespace Unravel.Rope.Rendering
 			for (int i = 0; i < Profile.Length; i++)
             {
                 //then welds the profile at the point specified
-                Positions.Add(math.mul(TRS, Profile[i]).xyz);
-                // Normals come from the profile coordinates themselves, before the ring's
-                // rotation.
-                Normals.Add(math.normalize(Profile[i].xyz));
+                float3 vert = math.mul(TRS, Profile[i]).xyz;
+                Positions.Add(vert);
+                // Normals point from the ring's centre out to each vertex, so they turn with it.
+                Normals.Add(math.normalize(vert - position));
                 Colors.Add(color);
             }
 
@@ -147,8 +147,11 @@ namespace Unravel.Rope.Rendering
         {
             forward = math.normalize(forward);
             // Up is perpendicular to both forward and the direction from the world origin to
-            // position.
+            // position. Where those lie along each other, or position is the origin, there is no
+            // such up, and the X axis (the Y axis for a forward along X) is used instead.
             float3 up = math.cross(math.normalize(position), forward);
+            if (!(math.dot(up, up) > 0.000001f))
+                up = math.abs(forward.x) < 0.999f ? new float3(1, 0, 0) : new float3(0, 1, 0);
 
             return quaternion.LookRotation(forward, up);
         }

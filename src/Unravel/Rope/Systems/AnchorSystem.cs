@@ -36,7 +36,7 @@ namespace Unravel.Rope.Systems
             }
             else
             {
-                right.position = CalcVelocity(ref rope.BeginVelocity, right.position, points[1].position, rope.gravity, points[1].TotalLength);
+                right.position = CalcVelocity(ref rope.BeginVelocity, right.position, points[1].position, rope.gravity, points[0].TotalLength);
             }
             points[0] = right;
 
@@ -47,7 +47,9 @@ namespace Unravel.Rope.Systems
             }
             else
             {
-                right.position = CalcVelocity(ref rope.BeginVelocity, right.position, points[points.Length-2].position, rope.gravity, points[points.Length - 1].TotalLength);
+                // TotalLength runs along the rope, so the last segment is the whole length less the
+                // length up to the end's neighbour.
+                right.position = CalcVelocity(ref rope.EndVelocity, right.position, points[points.Length-2].position, rope.gravity, points[points.Length - 1].TotalLength - (points.Length > 2 ? points[points.Length - 3].TotalLength : 0));
             }
             points[points.Length - 1] = right;
         }

@@ -215,12 +215,13 @@ namespace Unravel.Rope.Systems
             {
                 forward = math.normalize(forward);
                 // The ring's up vector points from this position toward the world origin. If it
-                // equals forward exactly, the X axis is used instead so LookRotation gets distinct
+                // lies along forward, either way, or is undefined at the origin itself, the X axis
+                // (the Y axis for a forward along X) is used instead so LookRotation gets distinct
                 // axes.
                 float3 LastGoodPoint = -math.normalize(position);
 
-                if (math.dot(LastGoodPoint, forward) == 1)
-                    LastGoodPoint = new float3(1, 0, 0);
+                if (!(math.abs(math.dot(LastGoodPoint, forward)) < 0.999f))
+                    LastGoodPoint = math.abs(forward.x) < 0.999f ? new float3(1, 0, 0) : new float3(0, 1, 0);
 
                 return quaternion.LookRotation(forward, LastGoodPoint);
             }
