@@ -39,9 +39,8 @@ namespace Unity.Mathematics
         /// along forward or undefined: the rotation is then NaN.</summary>
         public static quaternion LookRotation(float3 forward, float3 up)
         {
-            float3 t = math.normalize(math.cross(up, forward)), u = math.cross(forward, t);
-            return new quaternion { value = Quaternion.From(N.Quaternion.CreateFromRotationMatrix(new N.Matrix4x4(
-                t.x, t.y, t.z, 0, u.x, u.y, u.z, 0, forward.x, forward.y, forward.z, 0, 0, 0, 0, 1))) };
+            float3 t = math.normalize(math.cross(up, forward));
+            return new quaternion { value = Quaternion.FromAxes(t, math.cross(forward, t), forward) };
         }
     }
 

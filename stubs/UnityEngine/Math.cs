@@ -102,10 +102,13 @@ namespace UnityEngine
             var f = forward.normalized;
             var r = Vector3.Cross(upwards, f).normalized;
             if (r == Vector3.zero) r = Vector3.Cross(Mathf.Abs(f.y) < 0.99f ? Vector3.up : Vector3.right, f).normalized;
-            var u = Vector3.Cross(f, r);
-            return From(N.Quaternion.CreateFromRotationMatrix(new N.Matrix4x4(
-                r.x, r.y, r.z, 0, u.x, u.y, u.z, 0, f.x, f.y, f.z, 0, 0, 0, 0, 1)));
+            return FromAxes(r, Vector3.Cross(f, r), f);
         }
+
+        /// <summary>The rotation whose x, y and z axes are right, up and forward.</summary>
+        internal static Quaternion FromAxes(Vector3 r, Vector3 u, Vector3 f)
+            => From(N.Quaternion.CreateFromRotationMatrix(new N.Matrix4x4(
+                r.x, r.y, r.z, 0, u.x, u.y, u.z, 0, f.x, f.y, f.z, 0, 0, 0, 0, 1)));
 
         public static Quaternion LookRotation(Vector3 forward) => LookRotation(forward, Vector3.up);
 
