@@ -14,13 +14,13 @@ namespace Unravel.Rope.Utilities
 
         public static bool CanSeePoint(float3 point1, float3 point2, float width)
         {
-            float ropeSegLenSrt = Vector3.Magnitude(point2 - point1);
-            float3 directionSrt = (point2 - point1) / ropeSegLenSrt;
+            float ropeSegLen = Vector3.Magnitude(point2 - point1);
+            float3 direction = (point2 - point1) / ropeSegLen;
 
             // Casting both ways catches colliders that a single cast misses, such as one the
             // starting sphere already overlaps. The two points must differ, or the direction
             // divides by zero.
-            return !Physics.SphereCast(new Ray(point1, directionSrt), width, ropeSegLenSrt) && !Physics.SphereCast(new Ray(point2, -directionSrt), width, ropeSegLenSrt);
+            return !Physics.SphereCast(new Ray(point1, direction), width, ropeSegLen) && !Physics.SphereCast(new Ray(point2, -direction), width, ropeSegLen);
         }
 
         public static bool CanSeePoint(float3 point1, float3 point2, float width, out RaycastHit hit)
