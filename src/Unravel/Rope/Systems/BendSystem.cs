@@ -35,16 +35,14 @@ namespace Unravel.Rope.Systems
             pointsToAdd.Clear();
             if (points.Length < 2) return;
 
-            var settings = rope;
-
             var first = points[0];
             var second = points[1];
 
             if (math.distancesq(first.position, second.position) == 0) return;
 
-            if (!Tools.CanSeePoint(first.position, second.position, settings.Width))
+            if (!Tools.CanSeePoint(first.position, second.position, rope.Width))
             {
-                AddBend(first, second, settings);
+                AddBend(first, second, rope);
             }
         }
 

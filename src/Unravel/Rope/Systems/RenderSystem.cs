@@ -26,9 +26,7 @@ namespace Unravel.Rope.Systems
         {
             if (points.Length < 2) return;
 
-            var settings = rope;
-
-            var RP = settings.Profile.Points;
+            var RP = rope.Profile.Points;
 
             int extrapointsBend = 3;
             // For example, 4 points and a 5-point profile give 2 + 2*3 = 8 rings, 40 vertices and
@@ -57,14 +55,14 @@ namespace Unravel.Rope.Systems
                 Normals = Normals,
                 tris = tris,
                 Profile = Profile,
-                width = settings.Width,
-                MainColor = settings.MainColor,
-                TensionColor = settings.TensionColor,
-                TensionRatio = settings.TentionRatio,
+                width = rope.Width,
+                MainColor = rope.MainColor,
+                TensionColor = rope.TensionColor,
+                TensionRatio = rope.TentionRatio,
             }.Schedule(points.Length, 10);
 
             job.Complete();
-            var mesh = settings.mesh;
+            var mesh = rope.mesh;
 
             mesh.Clear();
             Vector3[] buffer = new Vector3[Vertexcount];
@@ -218,12 +216,12 @@ namespace Unravel.Rope.Systems
                 // lies along forward, either way, or is undefined at the origin itself, the X axis
                 // (the Y axis for a forward along X) is used instead so LookRotation gets distinct
                 // axes.
-                float3 LastGoodPoint = -math.normalize(position);
+                float3 up = -math.normalize(position);
 
-                if (!(math.abs(math.dot(LastGoodPoint, forward)) < 0.999f))
-                    LastGoodPoint = math.abs(forward.x) < 0.999f ? new float3(1, 0, 0) : new float3(0, 1, 0);
+                if (!(math.abs(math.dot(up, forward)) < 0.999f))
+                    up = math.abs(forward.x) < 0.999f ? new float3(1, 0, 0) : new float3(0, 1, 0);
 
-                return quaternion.LookRotation(forward, LastGoodPoint);
+                return quaternion.LookRotation(forward, up);
             }
         }
     }
