@@ -148,13 +148,13 @@ namespace Unravel.Gameplay
                 BaseSimulation[i].Update();
 
             var queried = baseECSQuery.ToComponentDataArray<Point>(Allocator.TempJob);
-            float temp = RopeLength;
+            float trialLength = RopeLength;
             // With fewer than two points the length stays at RopeLength, so the check returns
             // false.
             if (queried.Length > 1)
             {
                 queried.Sort();
-                temp = queried[queried.Length - 1].TotalLength;
+                trialLength = queried[queried.Length - 1].TotalLength;
             }
             queried.Dispose();
 
@@ -165,7 +165,7 @@ namespace Unravel.Gameplay
             for (int i = 0; i < BaseSimulation.Length; i++)
                 BaseSimulation[i].Update();
 
-            return temp > RopeLength;
+            return trialLength > RopeLength;
         }
 
         public void PollECS()

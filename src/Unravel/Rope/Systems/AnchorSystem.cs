@@ -29,29 +29,29 @@ namespace Unravel.Rope.Systems
                 rope.LastGoodRopePoint = points[0].position;
             }
 
-            Point right = points[0];
+            Point end = points[0];
             if (rope.BeginAnchor)
             {
-                right.position = rope.BeginAnchor.position;
+                end.position = rope.BeginAnchor.position;
             }
             else
             {
-                right.position = CalcVelocity(ref rope.BeginVelocity, right.position, points[1].position, rope.gravity, points[0].TotalLength);
+                end.position = CalcVelocity(ref rope.BeginVelocity, end.position, points[1].position, rope.gravity, points[0].TotalLength);
             }
-            points[0] = right;
+            points[0] = end;
 
-            right = points[points.Length - 1];
+            end = points[points.Length - 1];
             if (rope.EndAnchor)
             {
-                right.position = rope.EndAnchor.position;
+                end.position = rope.EndAnchor.position;
             }
             else
             {
                 // TotalLength runs along the rope, so the last segment is the whole length less the
                 // length up to the end's neighbour.
-                right.position = CalcVelocity(ref rope.EndVelocity, right.position, points[points.Length-2].position, rope.gravity, points[points.Length - 1].TotalLength - (points.Length > 2 ? points[points.Length - 3].TotalLength : 0));
+                end.position = CalcVelocity(ref rope.EndVelocity, end.position, points[points.Length-2].position, rope.gravity, points[points.Length - 1].TotalLength - (points.Length > 2 ? points[points.Length - 3].TotalLength : 0));
             }
-            points[points.Length - 1] = right;
+            points[points.Length - 1] = end;
         }
 
         /// <summary>

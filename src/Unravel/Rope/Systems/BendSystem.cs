@@ -71,13 +71,13 @@ namespace Unravel.Rope.Systems
         private void FindBend(float3 origin, float3 lerpBegin, float3 lerpEnd, float width, out float3 point)
         {
             float distance = math.distance(lerpBegin, lerpEnd);
-            float iterations = width;
+            float travelled = width;
             float3 direction = math.normalize(lerpEnd - lerpBegin);
             float3 LastValidPoint = lerpBegin;
 
-            for (; iterations < distance; iterations += width)
+            for (; travelled < distance; travelled += width)
             {
-                var current = lerpBegin + direction * iterations;
+                var current = lerpBegin + direction * travelled;
 
                 if (!Tools.CanSeePoint(origin, current, width))
                     break;

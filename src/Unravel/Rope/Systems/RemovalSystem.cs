@@ -48,16 +48,16 @@ namespace Unravel.Rope.Systems
         private bool FindCollision(float3 origin, float3 lerpBegin, float3 lerpEnd, float width, out float3 LastValidPoint)
         {
             float distance = math.distance(lerpBegin, lerpEnd);
-            float iterations = 0;
+            float travelled = 0;
             LastValidPoint = lerpBegin;
             float3 direction = math.normalize(lerpEnd - lerpBegin);
 
             Debug.DrawLine(origin, lerpBegin);
             Debug.DrawLine(origin, lerpEnd);
 
-            for (; iterations <= distance; iterations += width)
+            for (; travelled <= distance; travelled += width)
             {
-                var current = lerpBegin + direction * iterations;
+                var current = lerpBegin + direction * travelled;
 
                 if (!Tools.CanSeePoint(origin, current, width))
                 {

@@ -87,16 +87,16 @@ namespace Unravel.Rope.Systems
                 Run(PointList, GameController.settings);
 
                 //and do the reversals that we needed to do earlier and commit the changes
-                var Points2 = new NativeArray<Point>(PointList.Length, Allocator.TempJob);
-                for (int i = 0; i < Points2.Length; i++)
+                var QueryOrder = new NativeArray<Point>(PointList.Length, Allocator.TempJob);
+                for (int i = 0; i < QueryOrder.Length; i++)
                 {
                     // Inverts the sort: sorted slot i goes back to query index IDLookup[i]. For
                     // example, if the query held B, A and sorting gave A, B, then IDLookup is 1, 0
                     // and A returns to slot 1.
-                    Points2[IDLookup[i]] = PointList[i];
+                    QueryOrder[IDLookup[i]] = PointList[i];
                 }
-                query.CopyFromComponentDataArray(Points2);
-                Points2.Dispose();
+                query.CopyFromComponentDataArray(QueryOrder);
+                QueryOrder.Dispose();
 
                 //========================================================================================================================
 
