@@ -28,7 +28,7 @@ namespace BELROREN
 
 		private void FBInitCallback()
 		{
-			if (FB.IsInitialized == true)
+			if (FB.IsInitialized)
 			{
 				// Signal an app activation App Event
 				FB.ActivateApp();

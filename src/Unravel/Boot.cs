@@ -11,7 +11,7 @@ namespace Unravel
     {
         void Awake()
         {
-            View.Show<Unravel.UI.Splash>();
+            View.Show<UI.Splash>();
         }
     }
 }

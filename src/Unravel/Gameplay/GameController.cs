@@ -233,12 +233,12 @@ namespace Unravel.Gameplay
             // After sorting, index 1 is the point next to the begin point, so this needs at least
             // two points.
             Point part = queried[1];
-            float3 dirToPart = Unity.Mathematics.math.normalize(part.position - (float3)ModelPosition);
+            float3 dirToPart = math.normalize(part.position - (float3)ModelPosition);
             float3 dirToRest = part.forward;
-            float3 flankNorm = Unity.Mathematics.math.cross(dirToPart, dirToRest);
+            float3 flankNorm = math.cross(dirToPart, dirToRest);
             // The sign says which way, about the plane normal at that point, the begin point's
             // forward turns from this point's forward; the orbit runs that way.
-            float dir = Unity.Mathematics.math.sign(Vector3.SignedAngle(part.forward, queried[0].forward, flankNorm));
+            float dir = math.sign(Vector3.SignedAngle(part.forward, queried[0].forward, flankNorm));
             queried.Dispose();
 
             // For example, at 60 fps with a Pullback value of 0.5 the step is 6° × 0.5 = 3° per

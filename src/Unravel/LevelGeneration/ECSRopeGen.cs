@@ -52,7 +52,7 @@ namespace Unravel.LevelGeneration
             CurrentLevel.CameraRotation = Camera.main.transform.rotation;
             // The TempJob array must be disposed once it has been copied into a managed array, as
             // the next lines do.
-            Unity.Collections.NativeArray<Rope.Data.Point> points = World.Active.EntityManager.CreateEntityQuery(ComponentType.ReadWrite<Rope.Data.Point>()).ToComponentDataArray<Rope.Data.Point>(Unity.Collections.Allocator.TempJob);
+            Unity.Collections.NativeArray<Point> points = World.Active.EntityManager.CreateEntityQuery(ComponentType.ReadWrite<Point>()).ToComponentDataArray<Point>(Unity.Collections.Allocator.TempJob);
             CurrentLevel.RopePoints = points.ToArray();
             points.Dispose();
             // The mesh is destroyed before the level is returned, and LoadLevel creates a fresh
@@ -86,14 +86,14 @@ namespace Unravel.LevelGeneration
 
                 // This writes into the level object itself, so the seeded points stay in it and
                 // are not regenerated on a later load.
-                Level.RopePoints = new Rope.Data.Point[2]
+                Level.RopePoints = new Point[2]
                 {
-                        new Rope.Data.Point()
+                        new Point()
                         {
                             position = new Unity.Mathematics.float3(0, 10, 0),
                             ID = 0
                         },
-                        new Rope.Data.Point()
+                        new Point()
                         {
                             position = TraceIn,
                             ID = uint.MaxValue
@@ -133,7 +133,7 @@ namespace Unravel.LevelGeneration
             PullAnchor.transform.parent = Camera.main.transform;
             
             EntityManager EntityManager = World.Active.EntityManager;
-            EntityArchetype archetype = EntityManager.CreateArchetype(ComponentType.ReadWrite<Rope.Data.Point>());
+            EntityArchetype archetype = EntityManager.CreateArchetype(ComponentType.ReadWrite<Point>());
             for (int i = 0; i < Level.RopePoints.Length; i++)
             {
                 Entity entity = EntityManager.CreateEntity(archetype);

@@ -14,7 +14,7 @@ namespace Unravel.UI
         public override void ShowView()
         {
             base.ShowView();
-            var buttons = UnityEngine.Resources.LoadAll<Unravel.UI.Widgets.LevelButton>("LevelButtons");
+            var buttons = UnityEngine.Resources.LoadAll<Widgets.LevelButton>("LevelButtons");
             for (int i = 0; i < buttons.Length; i++)
             {
                 SaveData.LevelProgression.Add(buttons[i].name);
@@ -28,7 +28,7 @@ namespace Unravel.UI
                 // skips it on the next launch.
                 SaveData.MarkMainTutComplete();
                 HideView();
-                Unravel.UI.GameScreen.LevelName = "Tutorial";
+                GameScreen.LevelName = "Tutorial";
                 Show<GameScreen>();
             }
             else

@@ -14,7 +14,7 @@ namespace Unravel.UI.Widgets
     public class LevelButton : MonoBehaviour, IBeginDragHandler, IEndDragHandler, IDragHandler, IPointerClickHandler
     {
         public RectTransform RectTransform;
-        public TMPro.TextMeshProUGUI Text;
+        public TextMeshProUGUI Text;
         [HideInInspector] public ScrollRect rect;
         [HideInInspector] public UIView_Main MainMenu;
 
