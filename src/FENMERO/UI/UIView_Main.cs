@@ -76,9 +76,6 @@ namespace FENMERO.UI
             // Rows are the button count halved and rounded up, e.g. 5 buttons give 2 + 1 = 3 rows.
             var rowNum = (buttons.Length / 2) + buttons.Length % 2;
 
-            var transform = GetComponentInParent<Canvas>().GetComponent<RectTransform>();
-
-
             // The column unit is (480 - 14) / 4 = 116.5; buttons are 1.5 times that, 174.75, with
             // 58.25 spacing between rows.
             float sizeGiven = (480 - 14) / 4f;
